@@ -5,13 +5,15 @@ using System.Windows.Threading;
 using BlueZip.App.Cli;
 using BlueZip.App.Localization;
 using BlueZip.App.Services;
+using BlueZip.App.Views;
 using BlueZip.Core.Archives;
 
 namespace BlueZip.App;
 
 /// <summary>
 /// The start. A later launch forwards its command to the primary instance and exits; the primary batches
-/// every launch's command through AppController and ends once no work is pending and no window is open.
+/// every launch's command through AppController and ends once no work is pending and no window is open. An
+/// Open start also checks for updates.
 /// </summary>
 public partial class App : Application
 {
@@ -42,6 +44,20 @@ public partial class App : Application
         _instance.MessageReceived += c => Dispatcher.InvokeAsync(() => Submit(c));
         _instance.StartServer();
         Submit(cmd);
+        if (cmd.Verb == Verb.Open)
+        {
+            CheckForUpdate(settings);
+        }
+    }
+
+    /// <summary>Runs the update check off the UI thread and offers what it finds; failures stay silent.</summary>
+    private static async void CheckForUpdate(AppSettings settings)
+    {
+        var result = await Task.Run(() => UpdateChecker.CheckAsync(settings));
+        if (result.Info is { } info)
+        {
+            new UpdateDialog(info, settings).Show();
+        }
     }
 
     private void Submit(CommandLine cmd)
