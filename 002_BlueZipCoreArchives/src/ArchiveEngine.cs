@@ -57,12 +57,12 @@ public sealed class ArchiveEngine : IArchiveEngine
     public IReadOnlyList<ArchiveEntry> List(string archivePath, string password = null, int? forcedZipCodepage = null)
     {
         var volumes = Volumes(archivePath);
-        var options = Options(password, forcedZipCodepage);
+        var options = Options(volumes, password, forcedZipCodepage);
         return Guarded(password, () =>
         {
             using var archive = OpenSeekable(volumes, options);
             var entries = archive is null ? Items(null, volumes, options).Select(i => i.Entry) : archive.Entries;
-            return entries.Select(ToEntry).ToList();
+            return entries.Select(e => ToEntry(e, Key(e, archivePath))).ToList();
         });
     }
 
@@ -83,7 +83,7 @@ public sealed class ArchiveEngine : IArchiveEngine
         try
         {
             var volumes = Volumes(request.ArchivePath);
-            var options = Options(request.Password, request.ForcedZipCodepage);
+            var options = Options(volumes, request.Password, request.ForcedZipCodepage);
             var entries = Guarded(request.Password, () => CheckPassword(archive = OpenSeekable(volumes, options), request.Password));
             total = entries?.Count(e => !e.IsDirectory) ?? 0;
             bytesTotal = entries?.Sum(e => e.Size) ?? 0;
@@ -96,8 +96,7 @@ public sealed class ArchiveEngine : IArchiveEngine
                     break;
                 }
 
-                // A .gz made without a stored name holds its file under the archive's name less ".gz".
-                string key = entry.Key ?? Path.GetFileNameWithoutExtension(name);
+                string key = Key(entry, name);
                 string target = Path.GetFullPath(Path.Combine(root, key));
                 if (!target.StartsWith(rootPrefix, StringComparison.Ordinal))
                 {
@@ -121,7 +120,7 @@ public sealed class ArchiveEngine : IArchiveEngine
                         OverwriteMode.Overwrite => ConflictAction.Overwrite,
                         OverwriteMode.Skip => ConflictAction.Skip,
                         OverwriteMode.Rename => ConflictAction.Rename,
-                        _ => request.OnConflict?.Invoke(target, ToEntry(entry)) ?? ConflictAction.Skip,
+                        _ => request.OnConflict?.Invoke(target, ToEntry(entry, key)) ?? ConflictAction.Skip,
                     };
                     if (action == ConflictAction.Cancel)
                     {
@@ -245,7 +244,8 @@ public sealed class ArchiveEngine : IArchiveEngine
     /// </summary>
     private static IEnumerable<(IEntry Entry, Func<Stream> Open)> Items(IArchive archive, List<FileInfo> volumes, ReaderOptions options)
     {
-        if (archive is not null && !archive.IsSolid && archive.Type != ArchiveFormat.SevenZip)
+        bool spanned = volumes.Count > 1 && VolumeDetector.Detect(volumes[1].Name).Scheme == VolumeScheme.ZipSpan;
+        if (archive is not null && !archive.IsSolid && archive.Type != ArchiveFormat.SevenZip && !spanned)
         {
             foreach (var entry in archive.Entries)
             {
@@ -255,8 +255,16 @@ public sealed class ArchiveEngine : IArchiveEngine
             yield break;
         }
 
-        using var stream = archive is null ? new SourceStream(volumes[0], i => i < volumes.Count ? volumes[i] : null, options) : null;
-        using var reader = archive?.ExtractAllEntries() ?? ReaderFactory.Open(stream, options);
+        // A spanned zip's entries end early read from its .zip: it reads in the order it was written (.z01, .z02,
+        // ..., its .zip last), from past the split marker that starts its first part.
+        var parts = spanned ? volumes.Skip(1).Append(volumes[0]).ToList() : volumes;
+        using var stream = archive is null || spanned ? new SourceStream(parts[0], i => i < parts.Count ? parts[i] : null, options) : null;
+        if (spanned)
+        {
+            stream.Position = 4;
+        }
+
+        using var reader = stream is null ? archive.ExtractAllEntries() : ReaderFactory.Open(stream, options);
         while (reader.MoveToNextEntry())
         {
             yield return (reader.Entry, reader.OpenEntryStream);
@@ -280,9 +288,11 @@ public sealed class ArchiveEngine : IArchiveEngine
             throw new ArchivePasswordException(false);
         }
 
+        // A stored file decodes under a wrong key without error: only its CRC tells.
         using var data = locked.OpenEntryStream();
-        data.CopyTo(Stream.Null);
-        return entries;
+        using var check = new Crc32Stream(Stream.Null);
+        data.CopyTo(check);
+        return CrcMatches(locked, check.Crc) ? entries : throw new ArchivePasswordException(true);
     }
 
     /// <summary>
@@ -330,8 +340,10 @@ public sealed class ArchiveEngine : IArchiveEngine
             File.SetLastWriteTime(target, modified);
         }
 
-        return entry.Crc == 0 || entry is not (ZipEntry or SevenZipEntry) || crc == (uint)entry.Crc;
+        return CrcMatches(entry, crc);
     }
+
+    private static bool CrcMatches(IEntry entry, uint crc) => entry.Crc == 0 || entry is not (ZipEntry or SevenZipEntry) || crc == (uint)entry.Crc;
 
     private static FailureReason Classify(Exception e) => e switch
     {
@@ -344,13 +356,21 @@ public sealed class ArchiveEngine : IArchiveEngine
         _ => FailureReason.Unknown,
     };
 
-    private static ArchiveEntry ToEntry(IEntry e) => new(e.Key, e.Size, e.LastModifiedTime, e.IsDirectory, e.IsEncrypted);
+    private static ArchiveEntry ToEntry(IEntry e, string key) => new(key, e.Size, e.LastModifiedTime, e.IsDirectory, e.IsEncrypted);
 
-    private static ReaderOptions Options(string password, int? forcedZipCodepage) => new()
+    /// <summary>A .gz made without a stored name holds its file under the archive's name less ".gz".</summary>
+    private static string Key(IEntry entry, string archivePath) => entry.Key ?? Path.GetFileNameWithoutExtension(archivePath);
+
+    /// <summary>The forced codepage overrides zip names only.</summary>
+    private static ReaderOptions Options(List<FileInfo> volumes, string password, int? forcedZipCodepage)
     {
-        Password = password,
-        ArchiveEncoding = new ArchiveEncoding { CustomDecoder = (bytes, start, length, type) => DecodeName(bytes, start, length, type, forcedZipCodepage) },
-    };
+        bool zip = ArchiveFactory.IsArchive(volumes[0].FullName, out var format) && format == ArchiveFormat.Zip;
+        return new()
+        {
+            Password = password,
+            ArchiveEncoding = new ArchiveEncoding { CustomDecoder = (bytes, start, length, type) => DecodeName(bytes, start, length, type, zip ? forcedZipCodepage : null) },
+        };
+    }
 
     /// <summary>
     /// Names flagged UTF-8 stay UTF-8. Others take the forced codepage, else UTF-8 when they are valid UTF-8,

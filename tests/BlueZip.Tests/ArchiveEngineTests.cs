@@ -75,6 +75,7 @@ public class ArchiveEngineTests : TempFolder
             gz.Write("plain"u8);
         }
 
+        Assert.Equal("plain.txt", Assert.Single(_engine.List(Folder("plain.txt.gz"))).Path);
         Extract(Folder("plain.txt.gz"), Folder("out"));
         Assert.Equal("plain", File.ReadAllText(Folder("out/plain.txt")));
     }
@@ -92,11 +93,14 @@ public class ArchiveEngineTests : TempFolder
         Assert.Equal("alpha", File.ReadAllText(Folder("out/a.txt")));
     }
 
-    [Fact]
-    public void A_missing_or_wrong_zip_password_is_raised_before_anything_is_written()
+    [Theory]
+    [InlineData(ArchiveType.Zip, CompressionLevelOption.Normal)]
+    [InlineData(ArchiveType.SevenZip, CompressionLevelOption.Store)]
+    public void A_missing_or_wrong_password_is_raised_before_anything_is_written(ArchiveType format, CompressionLevelOption level)
     {
-        var archive = Folder("locked.zip");
-        _engine.Compress(new CompressRequest { Sources = [Make("s/a.txt", "alpha"), Make("s/b.txt", "beta")], OutputPath = archive, Format = ArchiveType.Zip, Password = "pw" });
+        // A stored 7z file decodes without error under a wrong key: only its CRC tells.
+        var archive = Folder("locked.archive");
+        _engine.Compress(new CompressRequest { Sources = [Make("s/a.txt", "alpha"), Make("s/b.txt", "beta")], OutputPath = archive, Format = format, Level = level, Password = "pw" });
 
         Assert.True(_engine.List(archive).All(e => e.IsEncrypted));
         Assert.False(Assert.Throws<ArchivePasswordException>(() => Extract(archive, Folder("out"))).WrongPassword);
@@ -174,12 +178,36 @@ public class ArchiveEngineTests : TempFolder
     }
 
     [Fact]
+    public void A_spanned_zip_extracts_in_full_when_named_by_its_first_part()
+    {
+        var data = new byte[150_000];
+        new Random(1).NextBytes(data);
+        Make("payload/small.txt", "small");
+        File.WriteAllBytes(Folder("payload/big.bin"), data);
+        var zip = new System.Diagnostics.ProcessStartInfo("zip", "-q -r -s 64k z.zip payload") { WorkingDirectory = Root };
+        using (var process = System.Diagnostics.Process.Start(zip)!)
+        {
+            process.WaitForExit();
+        }
+
+        var outcome = Extract(Folder("z.z01"), Folder("out"));
+
+        Assert.Empty(outcome.Failures);
+        Assert.Equal(2, outcome.Extracted);
+        Assert.Equal(data, File.ReadAllBytes(Folder("out/payload/big.bin")));
+    }
+
+    [Fact]
     public void Legacy_zip_names_take_the_forced_codepage_else_the_detected_one()
     {
         var korean = CodePagesEncodingProvider.Instance.GetEncoding(949)!;
         var archive = Zip("kr.zip", korean, ("한글.txt", "x"));
 
         Assert.Equal("한글.txt", Assert.Single(_engine.List(archive, forcedZipCodepage: 949)).Path);
+        // The forced codepage is for zip names only: a tar's UTF-8 names stay.
+        var tar = Folder("ru.tar");
+        _engine.Compress(new CompressRequest { Sources = [Make("Привет мир.txt", "x")], OutputPath = tar, Format = ArchiveType.Tar });
+        Assert.Equal("Привет мир.txt", Assert.Single(_engine.List(tar, forcedZipCodepage: 866)).Path);
         var culture = CultureInfo.CurrentCulture;
         try
         {
