@@ -34,39 +34,34 @@ public static partial class VolumeDetector
         string name = Path.GetFileName(fileName);
 
         // Order matters: NumericRx runs before ZipSpanRx and RarLegacyRx, so a name matching
-        // several patterns takes the first scheme that succeeds.
+        // several patterns takes the first scheme that succeeds. An index past int range matches
+        // no scheme, so a timestamp extension leaves a plain file.
         var rp = RarPartRx().Match(name);
-        if (rp.Success)
+        if (rp.Success && int.TryParse(rp.Groups["n"].Value, out int n))
         {
-            int n = int.Parse(rp.Groups["n"].Value);
             // The first volume's name keeps the index's zero padding, e.g. "x.part07.rar" gives
             // "x.part01.rar" and "x.part7.rar" gives "x.part1.rar".
             int width = rp.Groups["n"].Value.Length;
-            // int.Parse throws OverflowException when the digits exceed int range; the patterns
-            // cap no length.
             return new VolumeInfo(VolumeScheme.RarPart, rp.Groups["base"].Value + ".part" + One(width) + ".rar", n, n == 1);
         }
 
         var ns = NumericRx().Match(name);
-        if (ns.Success)
+        if (ns.Success && int.TryParse(ns.Groups["n"].Value, out n))
         {
-            int n = int.Parse(ns.Groups["n"].Value);
             int width = ns.Groups["n"].Value.Length;
             return new VolumeInfo(VolumeScheme.NumericSplit, ns.Groups["base"].Value + "." + One(width), n, n == 1);
         }
 
         var zs = ZipSpanRx().Match(name);
-        if (zs.Success)
+        if (zs.Success && int.TryParse(zs.Groups["n"].Value, out n))
         {
-            int n = int.Parse(zs.Groups["n"].Value);
             // The .zip file is the first volume, so a .zNN file is never reported as first.
             return new VolumeInfo(VolumeScheme.ZipSpan, zs.Groups["base"].Value + ".zip", n, false);
         }
 
         var lr = RarLegacyRx().Match(name);
-        if (lr.Success)
+        if (lr.Success && int.TryParse(lr.Groups["n"].Value, out n))
         {
-            int n = int.Parse(lr.Groups["n"].Value);
             // The .rar file counts as part 1, so .r00 is part 2; e.g. "x.r05" gives part 7.
             return new VolumeInfo(VolumeScheme.RarLegacy, lr.Groups["base"].Value + ".rar", n + 2, false);
         }

@@ -13,6 +13,7 @@ public class VolumeDetectorTests
     [InlineData("/data/x.7z.002", VolumeScheme.NumericSplit, "x.7z.001", 2, false)]
     [InlineData("x.tar.gz.001", VolumeScheme.NumericSplit, "x.tar.gz.001", 1, true)]
     [InlineData("x.zip", VolumeScheme.None, "x.zip", null, true)]
+    [InlineData("backup.20231214093000", VolumeScheme.None, "backup.20231214093000", null, true)]
     public void Detect_names_scheme_first_volume_and_index(string name, VolumeScheme scheme, string first, int? index, bool isFirst)
         => Assert.Equal(new VolumeInfo(scheme, first, index, isFirst), VolumeDetector.Detect(name));
 
