@@ -60,7 +60,9 @@ public sealed class AppController
 
     /// <summary>
     /// Order is fixed: the three extract layouts, then the extract dialog, then quick zip, then the
-    /// compress dialog. Queues are copied before use and cleared right after.
+    /// compress dialog. Queues are copied before use and cleared right after; the two dialog queues
+    /// are cleared before their modal dialog opens, so paths submitted while it is open are left for
+    /// the Flush that their own Submit arms.
     /// </summary>
     private void Flush()
     {
@@ -84,8 +86,9 @@ public sealed class AppController
 
         if (_extractDialog.Count > 0)
         {
-            RunExtractDialog(_extractDialog.ToList());
+            var archives = _extractDialog.ToList();
             _extractDialog.Clear();
+            RunExtractDialog(archives);
         }
 
         if (_compressZip.Count > 0)
@@ -96,14 +99,14 @@ public sealed class AppController
 
         if (_compressDialog.Count > 0)
         {
-            var req = CompressDialog.Show(ActiveWindow(), _compressDialog.ToList(), _settings);
+            var sources = _compressDialog.ToList();
+            _compressDialog.Clear();
+            var req = CompressDialog.Show(ActiveWindow(), sources, _settings);
             // A cancelled dialog drops the queued paths, because the queue is cleared either way.
             if (req is not null)
             {
                 _runner.RunCompress(req);
             }
-
-            _compressDialog.Clear();
         }
         App.RequestShutdownIfIdle();
     }
